@@ -38,13 +38,10 @@ namespace AppConfigVerifier
 
         public void Run()
         {
-            foreach (var ruleSetCreator in ruleSetCreators)
+            var ruleSets = ruleSetCreators.ConvertAll(creator => creator.Create(this));
+            foreach (var scanner in scanners)
             {
-                var ruleSet = ruleSetCreator.Create(this);
-                foreach (var scanner in scanners)
-                {
-                    scanner.Scan(this, source, ruleSet);
-                }
+                scanner.Scan(this, source, (value, start, end) => ruleSets.ForEach(ruleSet => ruleSet(value, start, end)));
             }
         }
     }
